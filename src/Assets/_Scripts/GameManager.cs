@@ -153,6 +153,11 @@ public class GameManager : MonoBehaviour
         hintText.text = "Hint (" + PlayerPrefs.GetInt("hint") + ")";
     }
 
+    void OnDestroy()
+    {
+        RewardBasedVideoAd.Instance.OnAdRewarded -= HandleRewardBasedVideoRewarded;
+    }
+
 
     //********************* UPDATE METHODS *************************//
     void Update()

@@ -129,6 +129,11 @@ public class Menu : MonoBehaviour
         hintText.text = "Hint : " + PlayerPrefs.GetInt("hint");
     }
 
+    void OnDestroy()
+    {
+        RewardBasedVideoAd.Instance.OnAdRewarded -= HandleRewardBasedVideoRewarded;
+    }
+
     //********************* UPDATE METHODS *************************//
     void Update()
     {
