@@ -34,17 +34,17 @@ public static class Player
                 {
                     return;
                 }
-                else if (words[0] == "tap" && words.Length > 1)
+                else if (words[0] == "tap" && words.Length > 1 && int.TryParse(words.Length > 2 ? words[2] : "1", out int count))
                 {
-                    Tap(words[1], words.Length > 2 ? int.Parse(words[2]) : 1);
+                    Tap(words[1], count);
                 }
                 else if (words[0] == "back")
                 {
                     Engine.keys.Add(KeyCode.Escape);
                 }
-                else if (words[0] == "wait" && words.Length > 1)
+                else if (words[0] == "wait" && words.Length > 1 && float.TryParse(words[1], CultureInfo.InvariantCulture, out float seconds))
                 {
-                    RunFor(float.Parse(words[1], CultureInfo.InvariantCulture));
+                    RunFor(seconds);
                 }
                 else
                 {

@@ -1,5 +1,8 @@
+using System.Globalization;
 using System.Text.Json;
 using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -40,7 +43,7 @@ public class JobTests
 
     static string DaysAgo(int days)
     {
-        return Convert.ToString(DateTime.Now.AddDays(-days));
+        return Convert.ToString(DateTime.Now.AddDays(-days), CultureInfo.InvariantCulture);
     }
 
     static readonly string[] Animals = { "tap Categories", "tap Animals" };
@@ -64,6 +67,11 @@ public class JobTests
         Assert.Contains("Daily: button\n    Text: \"DAILY\"", Play());
         SavePrefs("{\"firstTime\":\"1\",\"PlayDate\":\"" + DaysAgo(0) + "\"}");
         Assert.Contains("Daily: button, can't press\n    Text: \"DAILY - NEXT DAY\"", Play("tap Daily"));
+        CultureInfo.CurrentCulture = new CultureInfo("en-US");
+        Play("tap Daily");
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        Assert.Contains("DAILY - NEXT DAY", Play());
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
     }
 
     [Fact]
@@ -132,9 +140,9 @@ public class JobTests
     [Fact]
     public void WatchingAVideoInTheMenuGivesRewardHints()
     {
-        string output = Play("tap Shop", "tap Watch", "tap Exit");
-        Assert.Contains("Ad: reward video", output);
-        Assert.Contains("HintText: \"Hint : 8\"", Last(output));
+        string output = Play("tap Shop", "tap Watch", "tap Watch", "tap Exit");
+        Assert.Equal(2, Regex.Matches(output, "Ad: reward video").Count);
+        Assert.Contains("HintText: \"Hint : 11\"", Last(output));
     }
 
     [Fact]
@@ -158,6 +166,12 @@ public class JobTests
         Assert.Contains("TotalWord: \"2/3\"", Last(Play(Animals)));
         SavePrefs("{\"firstTime\":\"1\",\"animalslastWord\":\"2\"}");
         Assert.Contains("TotalWord: \"1/3\"", Last(Play(Animals)));
+        //The game scene loaded with no BgMusic kept from the menu
+        GameObject.Destroy(GameObject.Find("BgMusic"));
+        SceneManager.LoadScene("Game");
+        Engine.Frame(1);
+        Engine.Frame(1);
+        Assert.Equal("CAT", GameObject.Find("GameManager").GetComponent<GameManager>().currentWord);
     }
 
     [Fact]

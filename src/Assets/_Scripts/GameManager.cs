@@ -104,11 +104,11 @@ public class GameManager : MonoBehaviour
         requestReward = false;
 
         bgMusic = GameObject.Find("BgMusic");
-        if (bgMusic == null)
+        if (bgMusic != null)
         {
             bgMusic.name = "BgMusic";
+            DontDestroyOnLoad(bgMusic);
         }
-        DontDestroyOnLoad(bgMusic);
         GetNewWord();
         CheckSound();
         CheckMusic();
@@ -472,6 +472,7 @@ public class GameManager : MonoBehaviour
         if(rewardAd != null && rewardAd.IsLoaded())
         {
             rewardAd.Show();
+            rewardAd.LoadAd(new AdRequest.Builder().Build(), Constants.ADMOB_REWARDAD_ID);
         }
     }
     public void ContinueBtn()

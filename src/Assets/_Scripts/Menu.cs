@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using GoogleMobileAds.Api;
@@ -88,10 +89,11 @@ public class Menu : MonoBehaviour
     private void DayCheck()
     {
         var st = PlayerPrefs.GetString("PlayDate");
-        DateTime oldDate = string.IsNullOrEmpty(st) ? DateTime.MinValue : Convert.ToDateTime(st);
+        //No date, or one that can't be read, counts as no daily play yet
+        DateTime.TryParse(st, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime oldDate);
 
 
-        TimeSpan difference = DateTime.Now.Subtract(oldDate);
+        TimeSpan difference = DateTime.Now.Date.Subtract(oldDate.Date);
 
         //If it's a new day
         if (difference.Days >= 1)
@@ -281,7 +283,7 @@ public class Menu : MonoBehaviour
         if(id == -1)
         {
             DateTime localDate = DateTime.Now;
-            String newDate = System.Convert.ToString(localDate);
+            String newDate = System.Convert.ToString(localDate, CultureInfo.InvariantCulture);
             
             PlayerPrefs.SetString("currentCategory", "daily");
             PlayerPrefs.SetString("currentCategoryName", "Daily");
@@ -325,6 +327,7 @@ public class Menu : MonoBehaviour
         if (rewardAd != null && rewardAd.IsLoaded())
         {
             rewardAd.Show();
+            rewardAd.LoadAd(new AdRequest.Builder().Build(), Constants.ADMOB_REWARDAD_ID);
         }
     }
 
