@@ -67,11 +67,12 @@ public class JobTests
         Assert.Contains("Daily: button\n    Text: \"DAILY\"", Play());
         SavePrefs("{\"firstTime\":\"1\",\"PlayDate\":\"" + DaysAgo(0) + "\"}");
         Assert.Contains("Daily: button, can't press\n    Text: \"DAILY - NEXT DAY\"", Play("tap Daily"));
+        CultureInfo culture = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = new CultureInfo("en-US");
         Play("tap Daily");
         CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         Assert.Contains("DAILY - NEXT DAY", Play());
-        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        CultureInfo.CurrentCulture = culture;
     }
 
     [Fact]
