@@ -7,12 +7,12 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-//One test a job of shared/JOBS.md, through the player's scenes, tapping as a person would; each starts from empty prefs.
-public class JobTests
+//One test for each thing the game offers, through the player's scenes, tapping as a person would; each starts from empty prefs.
+public class PlayTests
 {
     readonly string prefs = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json");
 
-    public JobTests()
+    public PlayTests()
     {
         Environment.SetEnvironmentVariable("PLAYER_PREFS", prefs);
     }
